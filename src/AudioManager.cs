@@ -61,7 +61,7 @@ public class AudioManager : MonoBehaviourSingleton<AudioManager>
     /// </summary>
     public static void PlayBackground(AudioClip audioClip = null)
     {
-        if (_AudioSource_BackgroundAudio.clip == audioClip)
+        if (_AudioSource_BackgroundAudio.clip == audioClip && _AudioSource_BackgroundAudio.isPlaying)
         {
             return;
         }

@@ -424,10 +424,7 @@ public static class GameRunData
             awardRecords.Enqueue(awardRecordData);
         }
 
-        if (items.Count!=0)
-        {
-            awardRecordChange?.Invoke(awardRecords.Count);
-        }
+        awardRecordChange?.Invoke(awardRecords.Count);
         
        
     }

@@ -1,5 +1,4 @@
 using DG.Tweening;
-using RedBagHarvest;
 using System;
 using UnityEngine;
 using UnityEngine.Events;
@@ -216,7 +215,7 @@ public class GameSettleView : PanelView
     {
         if (!value)
         {
-            AudioManager.PlayBackground(null);
+            AudioManager.PlayBackground((AudioClip)null);
         }
         else
         {

@@ -6,7 +6,6 @@ using UnityEngine.Networking;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Object = System.Object;
-using Timer = System.Threading.Timer;
 
 
 public class Main : MonoBehaviour
@@ -17,7 +16,7 @@ public class Main : MonoBehaviour
         Debug.unityLogger.logEnabled = ShareConfig.Instance.DebugEnable;
         bool sdkIsLoadSucceed = true;
         Action goMain = () => UnityDispatcher.PostTask(MainLogic);
-        var checkSdkLoadTimer = new Timer(_ =>
+        var checkSdkLoadTimer = new System.Threading.Timer(_ =>
         {
             if (!sdkIsLoadSucceed)
             {
@@ -61,6 +60,7 @@ public class Main : MonoBehaviour
         };
 
         const string gameSceneName = "Game";
+        _ = MonoBehaviourSingleton<AudioManager>.Instance;
         PanelSystem.Instance.Init("UI");
 
         if (SceneManager.GetActiveScene().name==gameSceneName)

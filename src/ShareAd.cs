@@ -24,6 +24,7 @@ public sealed class ShareAd : MonoBehaviour
         // int.Parse throws FormatException on an empty or non-numeric Jillion_AppKey. By then MTA
         // and Pangolin are already started.
         JillionSdkManager.Init(int.Parse(ShareConfig.Instance.Jillion_AppKey), ShareConfig.Instance.Jillion_AppName, channel.ChannelName);
+        DontDestroyOnLoad(new GameObject("[ShareAd]", typeof(ShareAd)));
     }
 
     /// <summary>

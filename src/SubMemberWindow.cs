@@ -10,7 +10,7 @@ public class SubMemberWindow : StageWindow
 
     protected override List<GetatableData> GetGetatableDatas()
     {
-        return GameRunData.memberDatas;
+        return GameRunData.subMemberDatas;
     }
 
     protected override void UpdateItem(Transform item, GetatableData data)

@@ -1,0 +1,9 @@
+// The game's own config entry (missing from the first commit): one API key and its path in NetConfig.
+using System;
+
+[Serializable]
+public class ApiData
+{
+    public string urlKey;
+    public string url;
+}

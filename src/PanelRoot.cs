@@ -1,0 +1,17 @@
+// The game's own UI root marker (missing from the first commit): the object holding every panel and the UI camera.
+using UnityEngine;
+
+public class PanelRoot : MonoBehaviour
+{
+    private static PanelRoot _root;
+
+    void Awake()
+    {
+        _root = this;
+    }
+
+    public static Camera GetUICamera()
+    {
+        return _root != null ? _root.GetComponent<Camera>() : null;
+    }
+}

@@ -1,0 +1,8 @@
+// The game's own Android bridge helper (missing from the first commit): the current Unity activity.
+using UnityEngine;
+
+public static class Unity2Android
+{
+    public static AndroidJavaObject UnityPlayerActive =>
+        new AndroidJavaClass("com.unity3d.player.UnityPlayer").GetStatic<AndroidJavaObject>("currentActivity");
+}
