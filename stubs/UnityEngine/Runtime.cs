@@ -210,7 +210,10 @@ namespace UnityEngine
                 else if (c is UI.Toggle toggle) sb.Append(toggle.isOn ? " [on]" : " [off]");
                 else if (c is UI.Button) sb.Append(" [button]");
                 else if (c is UI.RawImage raw && raw.texture != null) sb.Append($" <{raw.texture.width}x{raw.texture.height}>");
+                else if (c is UI.Image img && (img.color.r, img.color.g, img.color.b, img.color.a) != (1, 1, 1, 1)) sb.Append(" color " + img.color);
             }
+            if (t.localScale != Vector3.one) sb.Append($" scale {t.localScale.x:0.00}");
+            if (t.localEulerAngles != Vector3.zero) sb.Append(" rotation " + t.localEulerAngles);
             sb.AppendLine();
             foreach (Transform child in t) DumpNode(sb, child, depth + 1);
         }
