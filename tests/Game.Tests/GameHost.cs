@@ -79,6 +79,7 @@ sealed class GameHost : IDisposable
 
     public string Screen => (string)Do("Dump");
     public string Log => log.ToString();
+    public void Boot() => Do("Boot");
     public void Focus(bool on) => Do("Focus", on);
     public void Network(bool on) => Do("Network", on);
 
