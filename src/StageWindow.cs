@@ -61,11 +61,11 @@ public class StageWindow : WindowView
 
         name.text = data.name;
         des.text = $"完成第{data.step}关";
-        if (GameRunData.currentStage.level + 1 >= data.level)
+        if (GameRunData.currentStage.level >= data.level)
         {
             des.gameObject.SetActive(false);
         }
-        selected.gameObject.SetActive(GameRunData.currentStage.level + 1 == data.level);
+        selected.gameObject.SetActive(GameRunData.currentStage.level == data.level);
     }
 
     protected virtual void OnClickBtn()

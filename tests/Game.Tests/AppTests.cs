@@ -19,7 +19,6 @@ public class AppTests
         using var g = new GameHost();
         g.Click("MainView/StageImage");
         var s = g.Screen;
-        // needs: StageWindow.UpdateItem (lines 64, 68) to compare data.level with currentStage.level, not level + 1
         Assert.Contains("Name \"地下室\"\n          Selected \"当前\"\n", s);
         Assert.Contains("Name \"街角小台\"\n          Des \"完成第2关\"\n        Item", s);
         g.Click("StageWindow/Content/CloseBtn");
@@ -65,7 +64,6 @@ public class AppTests
         g.Click("SingerWindow/Content/CloseBtn");
         g.Click("MainView/StageImage");
         s = g.Screen;
-        // needs: the StageWindow.UpdateItem fix (Job09)
         Assert.Contains("Name \"小剧场\"\n          Selected \"当前\"\n", s);
         Assert.Contains("Name \"体育馆\"\n          Des \"完成第8关\"\n", s);
     }
@@ -133,7 +131,6 @@ public class AppTests
         Assert.Equal("", Bubble(g));
         g.Click("RedBoxView/ReceiveContent/SkipBtn", 2);
         g.Click("GameView/BackBtn", 0.5f);
-        // needs: MainView.OnDisable (line 81) to hide leftDialogue and rightDialogue after StopAllCoroutines()
         Assert.Null(Bubble(g));
         g.Run(4.5f);
         Assert.Equal("", Bubble(g));
