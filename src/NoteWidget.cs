@@ -51,7 +51,7 @@ public class NoteWidget : MonoBehaviour
         }
         else
         {
-            timerText.text = "已满";
+            timerText.text = GameLogic.CheckFrequencyOver() ? "已满" : "00:00:00";
             numberText.text = "×" + GameRunData.frequency;
         }
     }

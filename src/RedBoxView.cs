@@ -137,6 +137,7 @@ public class RedBoxView : WindowView
 
     void OnClickWidthdraw()
     {
+        GameRunData.RedBagData = null;
         Close();
         PanelSystem.Instance.OpenWindow<BalanceWindow>();
     }

@@ -187,7 +187,6 @@ public class PlayTests
         for (int i = 0; i < 60 && !g.Log.Contains("/api/frequencytime"); i++) g.Run(0.1f);
         g.Run(0.1f);
         Assert.Equal(2, g.Player.Frequency);
-        // needs: NoteWidget.FrequencyCountDown shows "已满" only when lives are full (as GameSettleView does)
         Assert.Contains("Number \"×2\"\n    Timer \"00:00:00\"", g.Screen);
         g.Run(1);
         Assert.Matches("Number \"×2\"\n    Timer \"00:00:5", g.Screen);
@@ -214,7 +213,6 @@ public class PlayTests
         g.Click(Win + "PlayAgain", 1.5f);
         g.Click(Opt + "1", 1.5f);
         Assert.Contains("FailContent", g.Screen);
-        // needs: RedBoxView.OnClickWidthdraw sets GameRunData.RedBagData = null (the bag is spent)
         Assert.DoesNotContain("RedBoxView", g.Screen);
         g.Click("GameSettleView/FailContent/PlayAgain", 1.5f);
         g.Click(Opt + "4", 1.5f);
