@@ -1,4 +1,4 @@
-// The game's own config entry (missing from the first commit): one API key and its path in NetConfig.
+// The game's own config entry: one API key and its path in NetConfig.
 using System;
 
 [Serializable]

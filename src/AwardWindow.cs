@@ -1,4 +1,4 @@
-// The game's own award window (missing from the first commit): shows the award just granted.
+// The game's own award window: shows the award just granted.
 using UnityEngine.UI;
 
 public class AwardWindow : WindowView

@@ -1,4 +1,4 @@
-// The game's own balance window (missing from the first commit): balance, minimum and the withdraw request.
+// The game's own balance window: balance, minimum and the withdraw request.
 using UnityEngine.UI;
 
 public class BalanceWindow : WindowView

@@ -1,4 +1,4 @@
-// The game's own work queue (missing from the first commit): queued coroutines run one after another.
+// The game's own work queue: queued coroutines run one after another.
 using System.Collections;
 using System.Collections.Generic;
 

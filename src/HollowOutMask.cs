@@ -1,4 +1,4 @@
-// The game's own guide-overlay mask (missing from the first commit): the target's rect is its hole, in world space.
+// The game's own guide-overlay mask: the target's rect is its hole, in world space.
 using UnityEngine;
 
 public class HollowOutMask : MonoBehaviour

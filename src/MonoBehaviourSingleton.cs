@@ -1,4 +1,4 @@
-// The game's own singleton base (missing from the first commit): the live instance, else one found, loaded or made.
+// The game's own singleton base: the live instance, else one found, loaded or made.
 using UnityEngine;
 
 public class MonoBehaviourSingleton<T> : MonoBehaviour where T : MonoBehaviourSingleton<T>

@@ -1,4 +1,4 @@
-// The game's own HTTP helper (missing from the first commit): UnityWebRequests sent in coroutines, network state watched.
+// The game's own HTTP helper: UnityWebRequests sent in coroutines, network state watched.
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -1,4 +1,4 @@
-// The game's own UI root marker (missing from the first commit): the object holding every panel and the UI camera.
+// The game's own UI root marker: the object holding every panel and the UI camera.
 using UnityEngine;
 
 public class PanelRoot : MonoBehaviour

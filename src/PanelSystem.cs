@@ -1,4 +1,4 @@
-// The game's own panel manager (missing from the first commit): one page at a time, windows on top, scene loading.
+// The game's own panel manager: one page at a time, windows on top, scene loading.
 using System;
 using System.Collections;
 using System.Collections.Generic;

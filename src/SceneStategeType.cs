@@ -1,4 +1,4 @@
-// The game's own enum (missing from the first commit): what StageContentChange reports as changed.
+// The game's own enum: what StageContentChange reports as changed.
 public enum SceneStategeType
 {
     Character = 0,

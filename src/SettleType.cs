@@ -1,4 +1,4 @@
-// The game's own enum (missing from the first commit): the result screen's mode (2 = out of lives).
+// The game's own enum: the result screen's mode (2 = out of lives).
 public enum SettleType
 {
     Factory = 2

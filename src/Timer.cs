@@ -1,4 +1,4 @@
-// The game's own countdown timer (missing from the first commit), driven by TimeMgr in milliseconds.
+// The game's own countdown timer, driven by TimeMgr in milliseconds.
 using System;
 
 public enum ETimerStateType

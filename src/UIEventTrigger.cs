@@ -1,4 +1,4 @@
-// The game's own click listener (missing from the first commit): added on any UI object, invoked on its click.
+// The game's own click listener: added on any UI object, invoked on its click.
 using System;
 using UnityEngine;
 using UnityEngine.EventSystems;

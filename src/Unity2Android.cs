@@ -1,4 +1,4 @@
-// The game's own Android bridge helper (missing from the first commit): the current Unity activity.
+// The game's own Android bridge helper: the current Unity activity.
 using UnityEngine;
 
 public static class Unity2Android

@@ -1,4 +1,4 @@
-// The game's own main-thread dispatcher (missing from the first commit): actions posted from any thread run in Update.
+// The game's own main-thread dispatcher: actions posted from any thread run in Update.
 using System;
 using System.Collections.Concurrent;
 using UnityEngine;
