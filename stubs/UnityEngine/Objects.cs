@@ -117,7 +117,6 @@ namespace UnityEngine
         }
 
         public T GetComponent<T>() => comps.OfType<T>().FirstOrDefault();
-        public Component GetComponent(Type t) => comps.FirstOrDefault(t.IsInstanceOfType);
         public T[] GetComponents<T>() => comps.OfType<T>().ToArray();
     }
 
@@ -127,7 +126,6 @@ namespace UnityEngine
         public Transform transform => gameObject.transform;
         public override string name { get => gameObject.name; set => gameObject.name = value; }
         public T GetComponent<T>() => gameObject.GetComponent<T>();
-        public Component GetComponent(Type t) => gameObject.GetComponent(t);
         public T[] GetComponents<T>() => gameObject.GetComponents<T>();
     }
 
@@ -252,7 +250,6 @@ namespace UnityEngine
     {
         internal bool done;
         public virtual bool isDone => done;
-        public float progress => isDone ? 1 : 0;
     }
 
     public abstract class CustomYieldInstruction : IEnumerator

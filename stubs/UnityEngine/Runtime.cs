@@ -62,29 +62,12 @@ namespace UnityEngine
     public static class Screen
     {
         public static int width => 1080;
-        public static int height => 1920;
     }
 
     public static class Random
     {
         static readonly System.Random random = new System.Random();
         public static int Range(int min, int max) => max <= min ? min : random.Next(min, max);
-        public static float Range(float min, float max) => min + (float)random.NextDouble() * (max - min);
-    }
-
-    public static class Mathf
-    {
-        public const float PI = MathF.PI;
-        public static float Lerp(float a, float b, float t) => a + (b - a) * Clamp01(t);
-        public static float LerpUnclamped(float a, float b, float t) => a + (b - a) * t;
-        public static float Clamp01(float v) => v < 0 ? 0 : v > 1 ? 1 : v;
-        public static float Clamp(float v, float min, float max) => v < min ? min : v > max ? max : v;
-        public static float Sin(float v) => MathF.Sin(v);
-        public static float Cos(float v) => MathF.Cos(v);
-        public static float Abs(float v) => MathF.Abs(v);
-        public static float Max(float a, float b) => MathF.Max(a, b);
-        public static float Min(float a, float b) => MathF.Min(a, b);
-        public static float Repeat(float t, float length) => t - MathF.Floor(t / length) * length;
     }
 
     // Kept in a JSON file in Application.persistentDataPath.

@@ -49,7 +49,6 @@ namespace UnityEngine.UI
 
     public class Selectable : UIBehaviour
     {
-        public bool interactable = true;
         public Image image => GetComponent<Image>();
     }
 
@@ -60,14 +59,11 @@ namespace UnityEngine.UI
 
         public void OnPointerClick(PointerEventData eventData)
         {
-            if (interactable) onClick.Invoke();
+            onClick.Invoke();
         }
     }
 
-    public class ToggleGroup : UIBehaviour
-    {
-        public bool allowSwitchOff;
-    }
+    public class ToggleGroup : UIBehaviour { }
 
     // A toggle whose parent has a ToggleGroup belongs to it: turning it on turns the others off.
     public class Toggle : Selectable, IPointerClickHandler
@@ -94,7 +90,7 @@ namespace UnityEngine.UI
 
         public void OnPointerClick(PointerEventData eventData)
         {
-            if (!interactable || (isOn && group != null && !group.allowSwitchOff)) return;
+            if (isOn && group != null) return;
             isOn = !isOn;
         }
     }
@@ -132,7 +128,7 @@ namespace UnityEngine
         }
     }
 
-    public enum AudioType { UNKNOWN, ACC, AIFF, IT, MOD, MPEG, OGGVORBIS, S3M, WAV, XM, XMA, VAG, AUDIOQUEUE }
+    public enum AudioType { UNKNOWN, MPEG, WAV }
 
     public class AudioClip : Object
     {
