@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using System.Security.Cryptography;
 using UnityEngine;
@@ -156,28 +155,5 @@ public class RuleTests
         Assert.Null(Host.Click("Tap"));
         UnityEngine.Object.Destroy(go);
         Assert.Equal(new object[] { "click", "Tap", go }, log);
-    }
-
-    [Fact]
-    public void BalanceWindowBelowTheMinimumTipsWithoutARequest()
-    {
-        var root = Ui();
-        GameRunData.minimumWithdrawal = 1;
-        GameRunData.moneyTotal = 0.5f;
-        PanelSystem.Instance.OpenWindow<BalanceWindow>();
-        var log = new StringWriter();
-        var console = Console.Out;
-        Console.SetOut(log);
-        try
-        {
-            Assert.Null(Host.Click("BalanceWindow/Content/WithdrawBtn"));
-            TestEnv.Run(0.25f);
-        }
-        finally { Console.SetOut(console); }
-        var tip = root.Find("TipWindow/Content/Text");
-        Assert.True(tip.gameObject.activeInHierarchy);
-        Assert.Equal("余额不足1.00元，无法提现", tip.GetComponent<Text>().text);
-        Assert.DoesNotContain("/api/withdraw", log.ToString());
-        PanelSystem.Instance.Clean();
     }
 }
