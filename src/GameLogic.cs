@@ -47,7 +47,11 @@ public static class GameLogic {
         isInitConfig = true;
         var gameId = GameData.GameId;
         HttpManager.PostRequestByApi("Statusconfig", null, (Dictionary<string, object> json) =>{
-            GameRunData.SetConfig(json);
+            if (json != null) {
+                GameRunData.SetConfig(json);
+            } else {
+                isInitConfig = false;
+            }
             completed?.Invoke();
         });
     }
@@ -236,6 +240,7 @@ public static class GameLogic {
             LoadingWidget.LoadStart();
             RequestQuestion(1, 1, succeed => {
                 LoadingWidget.LoadEnd();
+                if (!succeed && !HasQuestions()) return;
                 PanelSystem.Instance.OpenPage<GameView>();
             });
 

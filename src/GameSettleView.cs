@@ -131,6 +131,7 @@ public class GameSettleView : PanelView
     void OnDisable()
     {
         AudioManager.StopBackgroudAudio();
+        GameRunData.frequencyCountDown -= OnFrequencyCountDown;
     }
 
     void InitWinView()
@@ -186,7 +187,8 @@ public class GameSettleView : PanelView
     void InitPowerView()
     {
         timerText.text = "00:00:00";
-        // Each countdown tick updates timerText until the panel shows a value again.
+        // Each countdown tick updates timerText until the panel is hidden.
+        GameRunData.frequencyCountDown -= OnFrequencyCountDown;
         GameRunData.frequencyCountDown += OnFrequencyCountDown;
     }
 

@@ -257,7 +257,7 @@ public class GameView : PanelView
         var tween = hintBtn.transform.DOScale(Vector3.one * 1.1f, 0.5f)
             .SetLoops(-1, LoopType.Yoyo);
         // With startValue at 0.9, the button pulses between 0.9 and 1.1 scale every 0.5 seconds.
-        tween.startValue = Vector3.one * 0.9f;
+        tween.ChangeStartValue(Vector3.one * 0.9f);
         tween.Play();
     }
 
@@ -310,13 +310,13 @@ public class GameView : PanelView
             ShareAd.LoadAutoShowRewardAd((succeed) =>
             {
                 LoadingWidget.LoadEnd();
-                // If the video loaded, the hint is granted in the second callback. Otherwise the
-                // player gets a no-video tip.
+                // If the video loaded, the hint is granted in the second callback once it has been
+                // watched. Otherwise the player gets a no-video tip.
                 if (succeed) return;//加载成功
                 PanelSystem.Instance.OpenWindow<TipWindow>("抱歉当前没有视频");
-            }, (_) =>
+            }, (completed) =>
             {
-                hintLogic();
+                if (completed) hintLogic();
             }, 1);
         }
 
@@ -340,7 +340,7 @@ public class GameView : PanelView
         var tween = btn.transform.DOScale(Vector3.one * 1.1f, 0.7f)
             .SetLoops(-1, LoopType.Yoyo);
         // The correct button pulses between 0.8 and 1.1 scale every 0.7 seconds.
-        tween.startValue = Vector3.one * 0.8f;
+        tween.ChangeStartValue(Vector3.one * 0.8f);
         tween.Play();
         // The rect is returned so the guide overlay can point at the correct answer.
         return btn.transform as RectTransform;
@@ -358,10 +358,10 @@ public class GameView : PanelView
         //播放音频
         HttpManager.LoadWebAudio(GameRunData.CurrentQuestion.audioUrl, (clip) =>
         {
+            LoadingWidget.LoadEnd();
             if (clip == null) return;
             PlayMusic(clip);
             pauseToggle.isOn = false;
-            LoadingWidget.LoadEnd();
             string guid = "AwardGuid";
             // On first play, the correct answer is highlighted under the guide overlay. The guide
             // is marked complete only when the player clicks it.

@@ -6,6 +6,7 @@ public class LoadingWidget : WindowView
 {
 
     private Coroutine hideTimer;
+    private Coroutine textEffect;
 
     Text text;
     void Awake()
@@ -37,7 +38,11 @@ public class LoadingWidget : WindowView
 
         hideTimer = StartCoroutine(HideTimer(loadingData.time, loadingData.timeOutText));
 
-        StartCoroutine(TextEffect(loadingData.loadText));
+        if (textEffect != null)
+        {
+            StopCoroutine(textEffect);
+        }
+        textEffect = StartCoroutine(TextEffect(loadingData.loadText));
     }
 
     private IEnumerator HideTimer(float timer, string timeOverText = "")

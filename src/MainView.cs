@@ -158,6 +158,12 @@ public class MainView : PanelView
             return;
         }
 
+        // A bubble left by a stopped dialogue goes back under the view, hidden.
+        leftDialogue.SetParent(transform);
+        rightDialogue.SetParent(transform);
+        leftDialogue.gameObject.SetActive(false);
+        rightDialogue.gameObject.SetActive(false);
+
         foreach (var team in teams)
         {
             int groupIndex = team.GetSiblingIndex();

@@ -10,6 +10,7 @@ public abstract class PanelView : MonoBehaviour
 
     private Animator animator;
     private bool m_openOne = false;
+    private Coroutine m_closing;
 
     public bool IsOpen
     {
@@ -41,6 +42,13 @@ public abstract class PanelView : MonoBehaviour
             m_openOne = true;
         }
 
+        // A close still waiting on its animation is cancelled, so it cannot hide the reopened panel.
+        if (m_closing != null)
+        {
+            StopCoroutine(m_closing);
+            m_closing = null;
+        }
+
         if (!gameObject.activeSelf)
         {
             gameObject.SetActive(true);
@@ -63,7 +71,7 @@ public abstract class PanelView : MonoBehaviour
         // nothing and OnClosed is not called.
         if (IsOpen)
         {
-            StartCoroutine(IECloseView(args));
+            m_closing = StartCoroutine(IECloseView(args));
         }
     }
 

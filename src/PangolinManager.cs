@@ -147,7 +147,7 @@ public static class PangolinSdkManager
         {
             UnityDispatcher.PostTask(() =>
             {
-                handler?.videoError();
+                handler?.videoError?.Invoke();
                 handler?.videoCompleted?.Invoke(false);
             });
         }

@@ -91,6 +91,7 @@ public class RedBoxView : WindowView
             {
                 GameLogic.RequsetReceiveRedBag(GameRunData.RedBagData, (json) =>
                 {
+                    LoadingWidget.LoadEnd();
                     if (json == null)
                     {
                         return;
@@ -98,7 +99,6 @@ public class RedBoxView : WindowView
                     numberText.text = (json["award_money"]).ToString();
                     moneyContent.gameObject.SetActive(true);
                     OpenBoxEffect(0, 1);
-                    LoadingWidget.LoadEnd();
                 });
             };
         };
@@ -119,10 +119,10 @@ public class RedBoxView : WindowView
 
                 PanelSystem.Instance.OpenWindow<TipWindow>("当前没有广告");
             }
-        }, (_) =>
+        }, (completed) =>
         {
             LoadingWidget.LoadEnd();
-            receiveLogic();
+            if (completed) receiveLogic();
         }, 1);
     }
 

@@ -192,16 +192,17 @@ public sealed class ShareAd : MonoBehaviour
 
         // A new call made while a load is still pending starts another request with a new handler.
         // Earlier callbacks stay bound to the earlier handler.
-        _videoAdHandler = new VideoAdHandler();
+        VideoAdHandler handler = _videoAdHandler = new VideoAdHandler();
         _videoAdHandler.videoLoadCompleted = (bool succeed) =>
         {
             if (succeed)
             {
                 _videoLoaded = true;
             }
-            else
+            else if (_videoAdHandler == handler)
             {
-                // A failure clears the state, so the next call issues a fresh load.
+                // A failure clears the state, so the next call issues a fresh load. A failure of an
+                // earlier load leaves a newer handler in place.
                 _videoLoaded = false;
                 _videoAdHandler = null;
             }
@@ -209,6 +210,7 @@ public sealed class ShareAd : MonoBehaviour
         };
         _videoAdHandler.videoError = () =>
         {
+            if (_videoAdHandler != handler) return;
             _videoLoaded = false;
             _videoAdHandler = null;
         };

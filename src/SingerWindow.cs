@@ -74,6 +74,7 @@ public class SingerWindow : StageWindow
         GameLogic.RequsetChangeSex(sex, (succeed) =>
         {
             LoadingWidget.LoadEnd();
+            if (!succeed) RefreshSexToggle();
         });
     }
 }

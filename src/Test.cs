@@ -12,13 +12,18 @@ public class Test : MonoBehaviour
     public string FileName = "";
 
     /// <summary>
-    /// Downloads a GIF and hands its raw bytes to GifImage once the download finishes.
+    /// Downloads a GIF and hands its raw bytes to GifImage once the download succeeds.
     /// </summary>
     IEnumerator em()
     {
-        WWW www = new WWW("https://cdn.example/upload/3.gif");
-        yield return www;
+        using (WWW www = new WWW("https://cdn.example/upload/3.gif"))
+        {
+            yield return www;
 
-        GifImage.SetBytes(www.bytes);
+            if (string.IsNullOrEmpty(www.error))
+            {
+                GifImage.SetBytes(www.bytes);
+            }
+        }
     }
 }

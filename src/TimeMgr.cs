@@ -6,11 +6,12 @@ using UnityEngine;
 public class TimeMgr : MonoBehaviourSingleton<TimeMgr>
 {
 	/// <summary>
-	/// Timers to remove are collected here, because removing from m_list inside its foreach would
-	/// throw InvalidOperationException.
+	/// Timers to remove are collected here and deleted after the walk over m_list.
 	/// </summary>
 	List<Timer> m_list = new List<Timer>();
 	List<Timer> m_dlist = new List<Timer>();
+	// The fraction of a millisecond not yet handed to the timers.
+	float m_msRest;
 
 	/// <summary>
 	/// 开始倒计时
@@ -87,7 +88,11 @@ public class TimeMgr : MonoBehaviourSingleton<TimeMgr>
 	/// </summary>
 	void LateUpdate()
 	{
-		foreach (var item in m_list)
+		m_msRest += Time.deltaTime * 1000;
+		int deltaMs = (int)m_msRest;
+		m_msRest -= deltaMs;
+		// A copy is walked, so a callback may start or delete timers.
+		foreach (var item in m_list.ToArray())
 		{
 			switch (item.State)
 			{
@@ -100,8 +105,7 @@ public class TimeMgr : MonoBehaviourSingleton<TimeMgr>
 				default:
 					continue;
 			}
-			// Milliseconds are truncated, so a 16.7 ms frame counts as 16.
-			item.Update((int)(Time.deltaTime * 1000));
+			item.Update(deltaMs);
 		}
 		if (m_dlist.Count > 0)
 		{

@@ -23,6 +23,7 @@ public class TipWindow : WindowView
         if (str == null || str == string.Empty)
         {
             Close();
+            return;
         }
         contentText.text = str;
 

@@ -64,6 +64,8 @@ public class Server
 
     public ConcurrentDictionary<string, PlayerState> Players = new();
     public Func<long> Now = () => DateTimeOffset.UtcNow.ToUnixTimeSeconds();
+    // Tests set this to make the server refuse a route, as a failing server answers.
+    public Func<string, bool> Refuse;
 
     public Server(string dataPath)
     {
@@ -181,6 +183,7 @@ public class Server
     Dictionary<string, object> Api(string route, HttpListenerRequest rq, string uid, NameValueCollection f)
     {
         if (!SignOk(rq.Headers["sign"])) return Err(401, "bad sign");
+        if (Refuse?.Invoke(route) == true) return Err(500, "refused");
         if (rq.Headers["gameid"] != (string)data["game_id"]) return Err(401, "bad gameid");
         if (route == "login") return Login(rq.Headers["token"]);
         if (uid == null || !Players.TryGetValue(uid, out var p)) return Err(403, "unknown uid");

@@ -56,16 +56,16 @@ namespace DG.Tweening
 
     public class TweenerCore<T> : Tweener
     {
-        T s;
         bool hasStart;
-        public T endValue;
-        public T startValue { get => s; set { s = value; hasStart = true; } }
+        public T startValue, endValue;
         internal Func<T> get;
         internal Action<T> set;
         internal Func<T, T, float, T> lerp;
         internal Func<T, T> toEnd;
-        internal override void Begin() { if (!hasStart) s = get(); if (toEnd != null) endValue = toEnd(s); }
-        internal override void Apply(float t) => set(lerp(s, endValue, t));
+        // As in DOTween, the start value is read at startup unless ChangeStartValue set it.
+        public Tweener ChangeStartValue(T newStartValue) { startValue = newStartValue; hasStart = true; return this; }
+        internal override void Begin() { if (!hasStart) startValue = get(); if (toEnd != null) endValue = toEnd(startValue); }
+        internal override void Apply(float t) => set(lerp(startValue, endValue, t));
     }
 
     public class Sequence : Tween

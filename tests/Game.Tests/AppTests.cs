@@ -301,6 +301,18 @@ public class AppTests
         Assert.Equal(new[] { "load False", "again True" }, got);
         Assert.Equal(4, N(g.Log, "[Pangolin] LoadRewardAd"));
         Assert.Equal(2, N(g.Log, "[Pangolin] ShowRewardAd"));
+
+        // An earlier load that fails after a later one started leaves the later one in place.
+        g.Call("ShareAd", "ShowRewardAd");
+        g.Run(1);
+        got.Clear();
+        Environment.SetEnvironmentVariable("ADS_FAIL", "1");
+        try { g.Call("ShareAd", "LoadRewardAd", R("failed "), R("video "), 1); }
+        finally { Environment.SetEnvironmentVariable("ADS_FAIL", null); }
+        g.Call("ShareAd", "LoadRewardAd", R("later "), R("video "), 1);
+        g.Run(0.5f);
+        g.Call("ShareAd", "LoadRewardAd", R("joined "), R("video "), 1);
+        Assert.Equal(new[] { "failed False", "later True", "joined True" }, got);
     }
 
     [Fact]

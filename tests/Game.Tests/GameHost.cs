@@ -90,7 +90,7 @@ sealed class GameHost : IDisposable
     public object Get(string type, string member, string assembly = null)
     {
         var t = Type(type, assembly);
-        return t.GetProperty(member)?.GetValue(null) ?? t.GetField(member)?.GetValue(null);
+        return t.GetProperty(member)?.GetValue(null) ?? t.GetField(member, BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic)?.GetValue(null);
     }
 
     public void Set(string type, string member, object value)

@@ -20,5 +20,17 @@ public class JobTests
         Assert.Contains("[Jillion] SetRegister RYW True", g.Log);
         Assert.Contains("[MTA] TrackCustomKVEvent Purchase", g.Log);
         Assert.Equal(0, g.Player.RegisterRedbag);
+
+        // The config refused at start: the main data is still drawn, and the config is asked again.
+        TestEnv.Server.Refuse = route => route == "statusconfig";
+        GameHost refused;
+        try { refused = new GameHost(); } finally { TestEnv.Server.Refuse = null; }
+        using (refused)
+        {
+            Assert.Contains("RedBoxView", refused.Screen);
+            Assert.DoesNotContain("LoadingWidget", refused.Screen);
+            refused.Click("MainView/StageImage");
+            Assert.Contains("Name \"地下室\"", refused.Screen);
+        }
     }
 }

@@ -86,6 +86,17 @@ public class LibraryTests
         TestEnv.Run(0.15f);
         Assert.Equal("start tick1 tick2 tick3 done c", string.Join(" ", log));
         Assert.Equal(ETimerStateType.Kill, d.State);
+
+        // At 60 frames a second a second passes in 60 frames, and a completion may start a timer.
+        log.Clear();
+        var e = mgr.StartTimer(1000, -1, null, null, () => { log.Add("e"); mgr.StartTimer(1, -1, null, null, () => log.Add("f")).Start(); });
+        var h = mgr.StartTimer(1000, -1, null, null, () => log.Add("h"));
+        e.Start();
+        h.Start();
+        for (int i = 0; i < 62 && log.Count == 0; i++) Host.Frame(1 / 60f);
+        Assert.Equal("e h", string.Join(" ", log));
+        Host.Frame(1 / 60f);
+        Assert.Equal("e h f", string.Join(" ", log));
     }
 
     [Fact]

@@ -54,6 +54,12 @@ public class PlayTests
             Assert.Equal(0.3, g.Player.MoneyTotal);
             Assert.Equal(1, g.Player.RegisterRedbag);
         }
+        using (var g = new GameHost())
+        {
+            g.Player.RegisterRedbag = 1;
+            g.Click(Bag + "ReceiveBtn", 1.5f);
+            Assert.DoesNotContain("LoadingWidget", g.Screen);
+        }
     }
 
     [Fact]
@@ -90,6 +96,11 @@ public class PlayTests
         g.Click(Opt + "2", 0.2f);
         Assert.False((bool)g.Call("GameLogic", "NeedGuide", "AwardGuid"));
         Assert.DoesNotContain("HollowWindow", g.Screen);
+        g.Run(1.5f);
+        g.Network(false);
+        g.Click(Win + "PlayAgain", 1.5f);
+        Assert.Contains(Level(2), g.Screen);
+        Assert.DoesNotContain("LoadingWidget", g.Screen);
     }
 
     [Fact]
@@ -175,6 +186,7 @@ public class PlayTests
         Assert.Matches("Number \"×0\"\n    Timer \"00:00:0[1-5]\"", g.Screen);
         g.Click("MainView/GoGameBtn");
         Assert.Contains("PowerContent", g.Screen);
+        Assert.Single(((Delegate)g.Get("GameRunData", "frequencyCountDown")).GetInvocationList(), h => h.Target?.GetType().Name == "GameSettleView");
         Assert.Equal(2, g.Log.Split("/api/idiomsinfo").Length);
         g.Click("GameSettleView/PowerContent/VideoBtn");
         Assert.Contains("FrequencyWindow\n  Content\n    Title \"获得体力\"\n    Note\n      Text \"×1\"", g.Screen);
