@@ -7,14 +7,14 @@ public class Test : MonoBehaviour
     public GifImage GifImage;
     void Awake()
     {
-        StartCoroutine(em());
+        StartCoroutine(DownloadGif());
     }
     public string FileName = "";
 
     /// <summary>
     /// Downloads a GIF and hands its raw bytes to GifImage once the download succeeds.
     /// </summary>
-    IEnumerator em()
+    IEnumerator DownloadGif()
     {
         using (WWW www = new WWW("https://cdn.example/upload/3.gif"))
         {
