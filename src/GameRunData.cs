@@ -123,7 +123,7 @@ public static class GameRunData
             _currentStage = value;
             if (oldValue!=value)
             {
-                StageContentChange?.Invoke(2,value);
+                StageContentChange?.Invoke((int)SceneStategeType.Stage,value);
             }
         }
     }
@@ -137,7 +137,7 @@ public static class GameRunData
             _currentMember = value;
             if (oldValue!=value)
             {
-                StageContentChange?.Invoke(0,value);
+                StageContentChange?.Invoke((int)SceneStategeType.Character,value);
             }
         }
     }
@@ -151,7 +151,7 @@ public static class GameRunData
             _currentSubMember = value;
             if (oldValue!=value)
             {
-                StageContentChange?.Invoke(1,value);
+                StageContentChange?.Invoke((int)SceneStategeType.Team,value);
             }
         }
     }
