@@ -45,7 +45,6 @@ public static class GameLogic {
         }
 
         isInitConfig = true;
-        var gameId = GameData.GameId;
         HttpManager.PostRequestByApi("Statusconfig", null, (Dictionary<string, object> json) =>{
             if (json != null) {
                 GameRunData.SetConfig(json);

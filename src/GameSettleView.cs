@@ -257,7 +257,6 @@ public class GameSettleView : PanelView
 
     void OnFrequencyCountDown(int time, bool completed)
     {
-        var text = timerText;
         if (!completed)
         {
             // The five-argument TimeSpan treats time as milliseconds. For example, 3723000 gives
@@ -268,13 +267,13 @@ public class GameSettleView : PanelView
                 0,
                 0,
                 time);
-            text.text = span.ToString();
+            timerText.text = span.ToString();
         }
         else
         {
             // When the countdown finishes, the label shows "已满" if lives are full, otherwise
             // zeros.
-            text.text = GameLogic.CheckFrequencyOver() ? "已满" : "00:00:00";
+            timerText.text = GameLogic.CheckFrequencyOver() ? "已满" : "00:00:00";
         }
 
     }

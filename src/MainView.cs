@@ -247,7 +247,7 @@ public class MainView : PanelView
             }
             else if (topArd.type == "member_sub_level")
             {
-                rectTransform = teamScrollRect.transform as RectTransform;
+                rectTransform = teamScrollRect;
             }
 
             if (GameLogic.NeedGuide(topArd.type))

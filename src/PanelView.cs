@@ -156,7 +156,7 @@ public abstract class PanelView : MonoBehaviour
     {
         if (transform != null)
         {
-            UIEventTrigger.Get((Transform)transform).onClick += listener;
+            UIEventTrigger.Get(transform).onClick += listener;
         }
     }
 

@@ -129,8 +129,6 @@ public class RedBoxView : WindowView
     void OpenBoxEffect(float alpha1, float alpha2)
     {
         float duration = 0.2f;
-        var receiveGroup = receiveContent.GetComponent<CanvasGroup>();
-        var moneyGroup = moneyContent.GetComponent<CanvasGroup>();
         receiveGroup.DOFade(alpha1, duration);
         moneyGroup.DOFade(alpha2, duration);
     }
