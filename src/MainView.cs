@@ -79,8 +79,6 @@ public class MainView : PanelView
     void OnDisable()
     {
         StopAllCoroutines();
-        leftDialogue.gameObject.SetActive(false);
-        rightDialogue.gameObject.SetActive(false);
         AudioManager.StopBackgroudAudio();
         GameRunData.MoneyTotalChange -= RefreshBalance;
         GameRunData.SexChange -= OnSingerSexChange;
