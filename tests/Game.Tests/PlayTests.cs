@@ -195,8 +195,9 @@ public class PlayTests
         g.Click("FrequencyWindow/Content/OkButton", 0.2f);
         g.Click("GameSettleView/BackBtn");
         Assert.Matches("Number \"×1\"\n    Timer \"00:00:0[1-5]\"", g.Screen);
+        int asked = g.Log.Split("/api/frequencytime").Length;
         g.Player.ReplyPowerTime -= 5;
-        for (int i = 0; i < 60 && !g.Log.Contains("/api/frequencytime"); i++) g.Run(0.1f);
+        for (int i = 0; i < 60 && g.Log.Split("/api/frequencytime").Length == asked; i++) g.Run(0.1f);
         g.Run(0.1f);
         Assert.Equal(2, g.Player.Frequency);
         Assert.Contains("Number \"×2\"\n    Timer \"00:00:00\"", g.Screen);
